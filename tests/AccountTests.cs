@@ -93,6 +93,7 @@ namespace tests
 
             string linked = null;
             new RequestPlatformLink(PROVIDER.KAKAO, "kakao-" + token, (code, data) => linked = code + " " + data);
+            Run();
             new RequestPlatformLink(PROVIDER.FACEBOOK, token, (code, data) => linked += "; " + code + " " + (data ?? "null"));
             Run();
 
