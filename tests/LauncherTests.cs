@@ -91,6 +91,7 @@ namespace tests
         [InlineData("2.0.0", "inflight", null)]
         [InlineData("1.0.0", "forced", null)]
         [InlineData("0.9.9", "optional", null)]
+        [InlineData("0.10.1", "optional", null)]
         public void VersionCheckAsksOnlyForANewerVersionThatIsForcedOrOptional(string version, string status, string popup)
         {
             server.Edit(launcher =>

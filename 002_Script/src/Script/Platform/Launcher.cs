@@ -150,31 +150,33 @@ namespace platform
                 string[] now_ver_strs = currentBundleVersion.Split('.');
                 string[] check_ver_strs = data.clientInfo.version.Split('.');
 
-                int now_ver = 0;
-                int offset = 1000;
+                List<int> now_ver = new List<int>();
                 for (int count = 0; count < now_ver_strs.Length; count++)
                 {
                     int num = 0;
                     if (int.TryParse(now_ver_strs[count], out num))
                     {
-                        now_ver += (num * offset);
-                        offset = offset / 10;
+                        now_ver.Add(num);
                     }
                 }
 
-                int check_ver = 0;
-                offset = 1000;
+                List<int> check_ver = new List<int>();
                 for (int count = 0; count < check_ver_strs.Length; count++)
                 {
                     int num = 0;
                     if (int.TryParse(check_ver_strs[count], out num))
                     {
-                        check_ver = check_ver + (num * offset);
-                        offset = offset / 10;
+                        check_ver.Add(num);
                     }
                 }
 
-                if (now_ver < check_ver)
+                int compare = 0;
+                for (int count = 0; compare == 0 && count < Math.Max(now_ver.Count, check_ver.Count); count++)
+                {
+                    compare = (count < now_ver.Count ? now_ver[count] : 0).CompareTo(count < check_ver.Count ? check_ver[count] : 0);
+                }
+
+                if (compare < 0)
                 {
                     if (data.serviceStatus.Contains(service_status.forced.ToString()))
                     {
