@@ -76,11 +76,11 @@ namespace platform
 
             if (code == CODE.ResponseTokenForLinkError)   // 연동해야함
             {
-                data.CompleteCallback((CODE)res.code, null);
+                data.CompleteCallback(code, null);
             }
             else
             {
-                Platform.Instance().launcherFunction.callBackNetworkFail((CODE)res.code, res.message);
+                Platform.Instance().launcherFunction.callBackNetworkFail(code, res.message);
             }
 
             yield return null;
