@@ -13,23 +13,23 @@ namespace platform
             GET,
         }
 
-        Queue<RequestPlatform> stackReqs = new Queue<RequestPlatform>();
+        Queue<RequestPlatform> queueReqs = new Queue<RequestPlatform>();
 
         public void Play(RequestPlatform data)
         {
-            if (stackReqs.Count == 0)
+            if (queueReqs.Count == 0)
             {
-                stackReqs.Enqueue(data);
+                queueReqs.Enqueue(data);
                 StartCoroutine(DoRequest());
             }
-            else stackReqs.Enqueue(data);
+            else queueReqs.Enqueue(data);
         }
 
         IEnumerator DoRequest()
         {
-            while (stackReqs.Count > 0)
+            while (queueReqs.Count > 0)
             {
-                RequestPlatform req = stackReqs.Dequeue();
+                RequestPlatform req = queueReqs.Dequeue();
                 yield return Request(req);
             }
             yield return null;
