@@ -88,7 +88,7 @@ namespace platform
 
             else
             {
-                if (actionPopup != null) actionPopup("Service Status:\n" + data.serviceStatus, NextbServiceStatus);
+                if (actionPopup != null) actionPopup("Service Status:\n" + data.serviceStatus, NextServiceStatus);
                 yield return new WaitUntil(() => bWaitServiceStatus);
             }
 
@@ -114,12 +114,11 @@ namespace platform
 
         string SetStringTime(double start, double end)
         {
-            System.DateTime finish = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Unspecified);
-            var sStart = finish.AddSeconds(start).ToLocalTime();
+            System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Unspecified);
+            var sStart = epoch.AddSeconds(start).ToLocalTime();
             var str_sStart = string.Format("{0:G}", sStart);
 
-            finish = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Unspecified);
-            var sEnd = finish.AddSeconds(end).ToLocalTime();
+            var sEnd = epoch.AddSeconds(end).ToLocalTime();
             var str_sEnd = string.Format("{0:G}", sEnd);
 
             return "(" + str_sStart + "\n~ " + str_sEnd + ")";
@@ -245,7 +244,7 @@ namespace platform
 
             foreach (string str in region.version)
             {
-                if (IsNowOsAndVerion(Platform.Instance().version, str)) isVersion = true;
+                if (IsNowOsAndVersion(Platform.Instance().version, str)) isVersion = true;
             }
 
             if(isRegion && isVersion)
@@ -262,7 +261,7 @@ namespace platform
             yield return null;
         }
 
-        bool IsNowOsAndVerion(string version, string appVersion)
+        bool IsNowOsAndVersion(string version, string appVersion)
         {
             string[] strTmp = appVersion.Split(':');
 
@@ -299,7 +298,7 @@ namespace platform
             bWaitCheckVersion = true;
         }
 
-        void NextbServiceStatus()
+        void NextServiceStatus()
         {
             if (data.serviceStatus.Contains(service_status.qa.ToString()) == false
                 && data.serviceStatus.Contains(service_status.review.ToString()) == false)
