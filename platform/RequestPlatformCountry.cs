@@ -20,7 +20,7 @@ namespace platform
 
             string command = "launcher/" + uid + "/isocountrycode?";
 
-            Log.Print( (Platform.useDebug), command );
+            Log.Print( Platform.useDebug, command );
 
             return command;
         }
@@ -39,7 +39,7 @@ namespace platform
             if (data != null)
             {
 
-                Log.Print((Platform.useDebug), "Now isoCode:{0}", data.isoCode);
+                Log.Print(Platform.useDebug, "Now isoCode:{0}", data.isoCode);
 
                 if (callback != null)
                 {
